@@ -226,51 +226,6 @@ namespace ZalvaBex
 
                         count = LoadCount();
                         btnPendingList.Text = Html.FromHtml(string.Format("<b>{0}</b><br><br><small>Pending<br>Complaints</small>", count)).ToString(); ;
-                        btnPendingList.Click += delegate
-                        {
-                            ZalvaBex.Resources.values.clsCommon.strPendingListFlag = "0";
-                            mlocManager = (LocationManager)GetSystemService(LocationService);
-                            enabled = mlocManager.IsProviderEnabled(LocationManager.GpsProvider);
-                            if (enabled)
-                            {
-                                try
-                                {
-                                    if (Online)
-                                    {
-                                        ds = PELROTRA.GetCovidSurveycount(ZalvaBex.Resources.values.clsCommon.TechID, "PELROTRA-TEC");
-                                        if (ds.Tables[0].Rows.Count > 0)
-                                        {
-                                            if (ds.Tables[0].Rows[0][0].ToString() == "0")
-                                            {
-                                                StartActivity(typeof(CovidSurvey));
-                                            }
-                                            else
-                                            {
-                                                StartActivity(typeof(clsPendingComplaintList));
-                                            }
-                                        }
-                                        else
-                                        {
-                                            StartActivity(typeof(clsPendingComplaintList));
-                                        }
-                                    }
-                                    else
-                                    {
-                                        StartActivity(typeof(clsPendingComplaintList));
-                                    }
-                                }
-                                catch (Exception)
-                                {
-                                    StartActivity(typeof(clsPendingComplaintList));
-                                }
-                            }
-                            else
-                            {
-                                Android.Widget.Toast.MakeText(this, "GPS Not Enable", ToastLength.Long).Show();
-                                Intent intent = new Intent(Android.Provider.Settings.ActionLocationSourceSettings);
-                                StartActivity(intent);
-                            }
-                        };
                     }
 
                 }

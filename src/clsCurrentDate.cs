@@ -1,0 +1,7 @@
+namespace ZalvaBex
+{
+    public class clsCurrentDate
+    {
+        public string currentdate { get; set; }
+    }
+}
