@@ -95,11 +95,13 @@ namespace ZalvaBex.Tests
         [Fact]
         public void AnotherServerVersionAsksForTheUpdate()
         {
-            Server("UPDATE APPVERSION SET VERSIONNAME = 'V 3.9'");
+            Launch();
+            Server("UPDATE APPVERSION SET VERSIONNAME = 'V 3.9'; UPDATE COMPLAINTS SET TECHNICIANID = 'T001'");
             var shown = Launch("dialog Yes");
             Assert.Contains("  dialog: Version Update / Your application is not updated, Please update to latest version. [Yes] [No]", shown);
             Assert.Contains("intent: android.intent.action.VIEW https://goo.gl/KVdj42", shown);
-            Assert.Equal(0, Local("SELECT COUNT(*) FROM clsOfflineComplaintList"));
+            Assert.Equal(2, Local("SELECT COUNT(*) FROM clsOfflineComplaintList WHERE COMPLAINTCODE IN ('C1', 'C2')"));
+            Assert.Equal(2, Local("SELECT COUNT(*) FROM clsOfflineComplaintList"));
 
             Assert.Contains("process killed", Launch("dialog No"));
         }
@@ -151,6 +153,8 @@ namespace ZalvaBex.Tests
             Assert.Equal(1, Count(shown, "start clsPendingComplaintList"));
             Assert.Contains("  lstComplaint: C1 Asha Pune; C2 Bala Nashik", shown);
 
+            Environment.SetEnvironmentVariable("PELROTRA_DB", null);
+            Assert.Contains("start clsPendingComplaintList", Launch("tap btnPendingList"));
             Device.Online = false;
             Assert.Contains("start clsPendingComplaintList", Launch("tap btnPendingList"));
         }
