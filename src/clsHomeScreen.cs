@@ -37,6 +37,7 @@ namespace ZalvaBex
         bool enabled, enabledloc;
         Button btnListOnMap;
         LocationManager locMgr;
+        EventHandler listOnMapClick;
         public int Count
         {
             get { return count; }
@@ -472,7 +473,7 @@ namespace ZalvaBex
                 }
                 catch (Exception ex)
                 {
-                    Android.Widget.Toast.MakeText(this, ex.Message, ToastLength.Long).Show();
+                    RunOnUiThread(() => Android.Widget.Toast.MakeText(this, ex.Message, ToastLength.Long).Show());
                 }
 
 
@@ -544,8 +545,8 @@ namespace ZalvaBex
             s = s + "<docDataClassData>COMPLAINTID=" + complaintno + ";YEAR=" + folderyr + ";MONTH=" + foldermon + ";DOCNAME=" + imagetype + "; </docDataClassData>";
             s = s + "<docExtension>" + extension + "</docExtension> ";
             s = s + " <docName>" + imagetype + "</docName> ";
-            s = s + "<folderPath>/" + complaintno + "</folderPath> <password>YOUR_DMS_PASSWORD</password> ";
-            s = s + "<userName>CRM_User</userName> ";
+            s = s + "<folderPath>/" + complaintno + "</folderPath> <password>" + System.Environment.GetEnvironmentVariable("DMS_PASSWORD") + "</password> ";
+            s = s + "<userName>" + System.Environment.GetEnvironmentVariable("DMS_USER") + "</userName> ";
             s = s + "</main:documentinfo> ";
             s = s + " </ngd:uploaddoc> ";
             s = s + " </soapenv:Body>";
@@ -827,7 +828,8 @@ namespace ZalvaBex
                 base.OnResume();
                 locMgr = GetSystemService(Context.LocationService) as LocationManager;
                 btnListOnMap = FindViewById<Button>(Resource.Id.btnListOnMap);
-                btnListOnMap.Click += delegate
+                btnListOnMap.Click -= listOnMapClick;
+                btnListOnMap.Click += listOnMapClick = delegate
                 {
                     if (locMgr.AllProviders.Contains(LocationManager.NetworkProvider) && locMgr.IsProviderEnabled(LocationManager.NetworkProvider))
                     {
@@ -843,6 +845,7 @@ namespace ZalvaBex
                             PowerRequirement = Power.Medium
                         };
                         string provider = locMgr.GetBestProvider(criteriaForLocationService, true);
+                        if (provider == null) return;
                         Android.Widget.Toast.MakeText(this, "Starting location updates with " + provider.ToString(), ToastLength.Long).Show();
                         locMgr.RequestLocationUpdates(provider, 2000, 1, this);
                     }

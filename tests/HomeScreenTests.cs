@@ -128,6 +128,10 @@ namespace ZalvaBex.Tests
             db.Insert(new clsOfflineComplaintList { COMPLAINTCODE = "C1", Flag = "1", SRNoImg = new byte[] { 4 }, BillImg = new byte[] { 5 } });
             Launch();
             Assert.Equal("2 0104040505", Server(images));
+
+            db.Insert(new clsOfflineComplaintList { COMPLAINTCODE = "C2", Flag = "1" });
+            Environment.SetEnvironmentVariable("PELROTRA_DB", null);
+            Assert.Contains("toast: The setting PELROTRA_DB names no server database.\nprogress hidden", Launch());
         }
 
         [Fact]
@@ -182,6 +186,7 @@ namespace ZalvaBex.Tests
             Device.NetworkProvider = false;
             shown = Launch("tap btnListOnMap");
             Assert.Contains("toast: The Network Provider does not exist or is not enabled!\ntoast: Starting location updates with gps\nlocation updates from gps", shown);
+            Assert.DoesNotContain("location updates", Launch("gps off", "tap btnListOnMap"));
         }
 
         [Fact]

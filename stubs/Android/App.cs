@@ -63,6 +63,7 @@ namespace Android.App
         public T FindViewById<T>(int id) where T : View => Views.TryGetValue(id, out var v) ? (T)v : null;
         public void StartActivity(Type type) => Device.StartActivity(type);
         public void StartActivity(Intent intent) => Device.Print("intent: " + intent);
+        public void RunOnUiThread(Action action) => Device.Post(action);
         public void Finish() => Device.Finish(this);
 
         public void FinishAffinity()
@@ -263,7 +264,9 @@ namespace Android.Widget
     public class Toast
     {
         string text;
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new() { text = text };
+        // Like Android, a toast needs the main thread's looper.
+        public static Toast MakeText(Context context, string text, ToastLength duration) =>
+            Device.OnMainThread ? new() { text = text } : throw new InvalidOperationException("Can't toast on a thread that has not called Looper.prepare()");
         public void Show() => Device.Print("toast: " + text);
     }
 }

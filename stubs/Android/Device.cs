@@ -119,6 +119,10 @@ namespace Android
             if (Dialog != null) Print($"  dialog: {Dialog.Title} / {Dialog.Message} [{string.Join("] [", Dialog.Buttons.Keys)}]");
         }
 
+        internal static bool OnMainThread => SynchronizationContext.Current == loop;
+
+        internal static void Post(Action action) => loop.Post(_ => action(), null);
+
         // Android starts an activity once the current callback has returned.
         internal static void StartActivity(Type type) => loop.Post(_ => Start(type), null);
 
