@@ -124,7 +124,7 @@ namespace Android
         internal static void Post(Action action) => loop.Post(_ => action(), null);
 
         // Android starts an activity once the current callback has returned.
-        internal static void StartActivity(Type type) => loop.Post(_ => Start(type), null);
+        internal static void StartActivity(Type type) => Post(() => Start(type));
 
         static void Start(Type type)
         {
