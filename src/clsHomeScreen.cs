@@ -80,15 +80,15 @@ namespace ZalvaBex
                 ActionBar actionBar = this.ActionBar;
                 SpannableString appTitle = new SpannableString(ZalvaBex.Resources.values.clsCommon.TechName);
                 SpannableString bccdname = new SpannableString(ZalvaBex.Resources.values.clsCommon.PELROTRAName);
-                actionBar.TitleFormatted = (Java.Lang.ICharSequence)appTitle;
-                actionBar.SubtitleFormatted = (Java.Lang.ICharSequence)bccdname;
+                actionBar.TitleFormatted = appTitle;
+                actionBar.SubtitleFormatted = bccdname;
                 actionBar.SetDisplayHomeAsUpEnabled(false);
                 if (actionBar != null)
                 {
                     actionBar.SetIcon(new Android.Graphics.Drawables.ColorDrawable(Android.Graphics.Color.Transparent));
                 }
                 Button btnPendingList = FindViewById<Button>(Resource.Id.btnPendingList);
-                Button btnSyncComplaint = FindViewById<Button>(Resource.Id.btnSyncComplaint); ;
+                Button btnSyncComplaint = FindViewById<Button>(Resource.Id.btnSyncComplaint);
                 btnListOnMap = FindViewById<Button>(Resource.Id.btnListOnMap);
 
                 btnSyncComplaint.Click += BtnSyncComplaint_Click;
@@ -184,7 +184,6 @@ namespace ZalvaBex
                         {
                             if (dsComplaint.Tables[0].Rows.Count > 0)
                             {
-                                string updateVersionname = dsComplaint.Tables[0].Rows[0]["versionname"].ToString();
                                 if (dsComplaint.Tables[0].Rows[0]["versionname"].ToString() != "V 3.8")
                                 {
                                     updateVersion = 1;
@@ -226,7 +225,7 @@ namespace ZalvaBex
                         }
 
                         count = LoadCount();
-                        btnPendingList.Text = Html.FromHtml(string.Format("<b>{0}</b><br><br><small>Pending<br>Complaints</small>", count)).ToString(); ;
+                        btnPendingList.Text = Html.FromHtml(string.Format("<b>{0}</b><br><br><small>Pending<br>Complaints</small>", count)).ToString();
                     }
 
                 }
@@ -249,9 +248,6 @@ namespace ZalvaBex
             {
                 try
                 {
-
-                    var db1 = new SQLiteConnection(ZalvaBex.Resources.values.clsCommon.dbpath);
-
                     dsComplaint = PELROTRA.GetComplaintList(ZalvaBex.Resources.values.clsCommon.TechID);
                     val = 1;
                 }
@@ -303,18 +299,14 @@ namespace ZalvaBex
             {
                 try
                 {
-                    List<clsOfflineComplaintList> ResolvedCall = new List<clsOfflineComplaintList>();
-
-                    ResolvedCall = fetchResolvedComplaint(ZalvaBex.Resources.values.clsCommon.dbpath, "");
+                    List<clsOfflineComplaintList> ResolvedCall = fetchResolvedComplaint(ZalvaBex.Resources.values.clsCommon.dbpath, "");
                     if (ResolvedCall.Count > 0)
                     {
                         var db = new SQLiteConnection(ZalvaBex.Resources.values.clsCommon.dbpath);
                         foreach (clsOfflineComplaintList nd in ResolvedCall)
                         {
                             string CompID = nd.COMPLAINTCODE;
-                            List<clsTechDetails> TechDetails = new List<clsTechDetails>();
-
-                            TechDetails = fetchTechCompDetails(nd.COMPLAINTCODE);
+                            List<clsTechDetails> TechDetails = fetchTechCompDetails(nd.COMPLAINTCODE);
                             if (TechDetails.Count > 0)
                             {
                                 foreach (clsTechDetails td in TechDetails)
@@ -511,7 +503,7 @@ namespace ZalvaBex
                     XmlDocument xmlDoc = new XmlDocument();
                     xmlDoc.XmlResolver = null;
                     xmlDoc.LoadXml(soapResult);
-                    string sresult = xmlDoc.InnerText.Substring(1).ToString();
+                    string sresult = xmlDoc.InnerText.Substring(1);
                 }
             }
             catch (Exception)
@@ -643,7 +635,7 @@ namespace ZalvaBex
                     Complaints.Add(addItem);
                 }
             }
-            string r_val = insertData(Complaints, "clsOfflineComplaintList", ZalvaBex.Resources.values.clsCommon.dbpath);
+            insertData(Complaints, "clsOfflineComplaintList", ZalvaBex.Resources.values.clsCommon.dbpath);
 
             List<clsCurrentDate> CurrentDate = new List<clsCurrentDate>();
             clsCurrentDate dateItem = new clsCurrentDate();
@@ -846,7 +838,7 @@ namespace ZalvaBex
                         };
                         string provider = locMgr.GetBestProvider(criteriaForLocationService, true);
                         if (provider == null) return;
-                        Android.Widget.Toast.MakeText(this, "Starting location updates with " + provider.ToString(), ToastLength.Long).Show();
+                        Android.Widget.Toast.MakeText(this, "Starting location updates with " + provider, ToastLength.Long).Show();
                         locMgr.RequestLocationUpdates(provider, 2000, 1, this);
                     }
                 };
@@ -870,8 +862,8 @@ namespace ZalvaBex
 
         public void OnLocationChanged(Location location)
         {
-            ZalvaBex.Resources.values.clsCommon.Lat = (location.Latitude).ToString();
-            ZalvaBex.Resources.values.clsCommon.Long = (location.Longitude).ToString();
+            ZalvaBex.Resources.values.clsCommon.Lat = location.Latitude.ToString();
+            ZalvaBex.Resources.values.clsCommon.Long = location.Longitude.ToString();
         }
 
         public void OnProviderDisabled(string provider)
@@ -888,9 +880,8 @@ namespace ZalvaBex
 
         private void spinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
         {
-            Spinner spinner = (Spinner)sender;
-            string toast = string.Format(lstSpinnerLanguage.ElementAt(e.Position).ID);
-            SetLocale(toast);
+            string language = lstSpinnerLanguage.ElementAt(e.Position).ID;
+            SetLocale(language);
         }
 
         public void SetLocale(string language = "")
