@@ -79,9 +79,9 @@ namespace ZalvaBex
                 Online = network != null && network.IsConnected;
                 ActionBar actionBar = this.ActionBar;
                 SpannableString appTitle = new SpannableString(ZalvaBex.Resources.values.clsCommon.TechName);
-                SpannableString bccdname = new SpannableString(ZalvaBex.Resources.values.clsCommon.PELROTRAName);
+                SpannableString appSubtitle = new SpannableString(ZalvaBex.Resources.values.clsCommon.PELROTRAName);
                 actionBar.TitleFormatted = appTitle;
-                actionBar.SubtitleFormatted = bccdname;
+                actionBar.SubtitleFormatted = appSubtitle;
                 actionBar.SetDisplayHomeAsUpEnabled(false);
                 if (actionBar != null)
                 {
@@ -303,10 +303,10 @@ namespace ZalvaBex
                     if (ResolvedCall.Count > 0)
                     {
                         var db = new SQLiteConnection(ZalvaBex.Resources.values.clsCommon.dbpath);
-                        foreach (clsOfflineComplaintList nd in ResolvedCall)
+                        foreach (clsOfflineComplaintList complaint in ResolvedCall)
                         {
-                            string CompID = nd.COMPLAINTCODE;
-                            List<clsTechDetails> TechDetails = fetchTechCompDetails(nd.COMPLAINTCODE);
+                            string CompID = complaint.COMPLAINTCODE;
+                            List<clsTechDetails> TechDetails = fetchTechCompDetails(complaint.COMPLAINTCODE);
                             if (TechDetails.Count > 0)
                             {
                                 foreach (clsTechDetails td in TechDetails)
@@ -315,46 +315,46 @@ namespace ZalvaBex
 
                                 }
                             }
-                            var ds1 = PELROTRA.UpdateOfflineComplaint(nd.COMPLAINTCODE, nd.BUSINESSUNITID, nd.PG_CD, nd.PRODUCTTYPEID, nd.ITM_CD, nd.PD_ID, nd.SD_ID, nd.TD_ID, nd.WarrantyNo, nd.BillNo, nd.BillDate, nd.TechRemark, nd.Amount, nd.CLOSUREIDSTATUS, nd.SOFTCLOSUREDATE, nd.PRODUCTSRNO, nd.FAILURE_REASON, nd.QRCODE_FLAG, nd.ACTUAL_REPAIRED_QTY, nd.FEEDBACK_ID);
+                            var ds1 = PELROTRA.UpdateOfflineComplaint(complaint.COMPLAINTCODE, complaint.BUSINESSUNITID, complaint.PG_CD, complaint.PRODUCTTYPEID, complaint.ITM_CD, complaint.PD_ID, complaint.SD_ID, complaint.TD_ID, complaint.WarrantyNo, complaint.BillNo, complaint.BillDate, complaint.TechRemark, complaint.Amount, complaint.CLOSUREIDSTATUS, complaint.SOFTCLOSUREDATE, complaint.PRODUCTSRNO, complaint.FAILURE_REASON, complaint.QRCODE_FLAG, complaint.ACTUAL_REPAIRED_QTY, complaint.FEEDBACK_ID);
                             string strresult = ds1.Tables[0].Rows[0][0].ToString();
-                            string FolderYear = ds1.Tables[0].Rows[0][1].ToString();
+                            string ImageRowCount = ds1.Tables[0].Rows[0][1].ToString();
                             int ImageUpload = 0;
-                            if (nd.custsign != null && nd.custsign.Length > 0)
+                            if (complaint.custsign != null && complaint.custsign.Length > 0)
                             {
-                                if (Convert.ToInt32(FolderYear) == 0)
+                                if (Convert.ToInt32(ImageRowCount) == 0)
                                 {
-                                    PELROTRA.UploadImages("INSERT INTO PELROTRA_PRODUCTIMAGES(COMPLAINTID,CUSTSIGNATURE) VALUES (:ComplaintID,:ProdImage)", CompID, nd.custsign);
+                                    PELROTRA.UploadImages("INSERT INTO PELROTRA_PRODUCTIMAGES(COMPLAINTID,CUSTSIGNATURE) VALUES (:ComplaintID,:ProdImage)", CompID, complaint.custsign);
 
                                 }
                                 else
                                 {
-                                    PELROTRA.UploadImages("UPDATE PELROTRA_PRODUCTIMAGES SET CUSTSIGNATURE=:ProdImage WHERE COMPLAINTID = :ComplaintID", CompID, nd.custsign);
+                                    PELROTRA.UploadImages("UPDATE PELROTRA_PRODUCTIMAGES SET CUSTSIGNATURE=:ProdImage WHERE COMPLAINTID = :ComplaintID", CompID, complaint.custsign);
                                 }
                             }
-                            if (nd.SRNoImg != null && nd.SRNoImg.Length > 0 && nd.BillImg != null && nd.BillImg.Length > 0 && nd.WarrantyImg != null && nd.WarrantyImg.Length > 0)
+                            if (complaint.SRNoImg != null && complaint.SRNoImg.Length > 0 && complaint.BillImg != null && complaint.BillImg.Length > 0 && complaint.WarrantyImg != null && complaint.WarrantyImg.Length > 0)
                             {
-                                if (Convert.ToInt32(FolderYear) == 0)
+                                if (Convert.ToInt32(ImageRowCount) == 0)
                                 {
-                                    PELROTRA.UploadAllImages("INSERT INTO PELROTRA_PRODUCTIMAGES(COMPLAINTID,SERIALNOIMAGE,BILLCOPYIMAGE,WARRANTYIMAGE) VALUES (:ComplaintID,:SRNOImage,:BillCopyImage,:WarrImage)", CompID, nd.SRNoImg, nd.BillImg, nd.WarrantyImg);
+                                    PELROTRA.UploadAllImages("INSERT INTO PELROTRA_PRODUCTIMAGES(COMPLAINTID,SERIALNOIMAGE,BILLCOPYIMAGE,WARRANTYIMAGE) VALUES (:ComplaintID,:SRNOImage,:BillCopyImage,:WarrImage)", CompID, complaint.SRNoImg, complaint.BillImg, complaint.WarrantyImg);
                                 }
                                 else
                                 {
-                                    PELROTRA.UploadAllImages("UPDATE PELROTRA_PRODUCTIMAGES SET SERIALNOIMAGE=:SRNOImage, BILLCOPYIMAGE=:BillCopyImage,  WARRANTYIMAGE=:WarrImage WHERE COMPLAINTID = :ComplaintID", CompID, nd.SRNoImg, nd.BillImg, nd.WarrantyImg);
+                                    PELROTRA.UploadAllImages("UPDATE PELROTRA_PRODUCTIMAGES SET SERIALNOIMAGE=:SRNOImage, BILLCOPYIMAGE=:BillCopyImage,  WARRANTYIMAGE=:WarrImage WHERE COMPLAINTID = :ComplaintID", CompID, complaint.SRNoImg, complaint.BillImg, complaint.WarrantyImg);
                                 }
                                 ImageUpload = 1;
                             }
 
                             if (ImageUpload == 0)
                             {
-                                if (nd.SRNoImg != null && nd.SRNoImg.Length > 0 && nd.BillImg != null && nd.BillImg.Length > 0)
+                                if (complaint.SRNoImg != null && complaint.SRNoImg.Length > 0 && complaint.BillImg != null && complaint.BillImg.Length > 0)
                                 {
-                                    if (Convert.ToInt32(FolderYear) == 0)
+                                    if (Convert.ToInt32(ImageRowCount) == 0)
                                     {
-                                        PELROTRA.UploadTwoImages("INSERT INTO PELROTRA_PRODUCTIMAGES(COMPLAINTID,SERIALNOIMAGE,BILLCOPYIMAGE) VALUES (:ComplaintID,:SRNOImage,:BillCopyImage)", CompID, nd.SRNoImg, nd.BillImg);
+                                        PELROTRA.UploadTwoImages("INSERT INTO PELROTRA_PRODUCTIMAGES(COMPLAINTID,SERIALNOIMAGE,BILLCOPYIMAGE) VALUES (:ComplaintID,:SRNOImage,:BillCopyImage)", CompID, complaint.SRNoImg, complaint.BillImg);
                                     }
                                     else
                                     {
-                                        PELROTRA.UploadTwoImages("UPDATE PELROTRA_PRODUCTIMAGES SET SERIALNOIMAGE=:SRNOImage, BILLCOPYIMAGE=:BillCopyImage WHERE COMPLAINTID = :ComplaintID", CompID, nd.SRNoImg, nd.BillImg);
+                                        PELROTRA.UploadTwoImages("UPDATE PELROTRA_PRODUCTIMAGES SET SERIALNOIMAGE=:SRNOImage, BILLCOPYIMAGE=:BillCopyImage WHERE COMPLAINTID = :ComplaintID", CompID, complaint.SRNoImg, complaint.BillImg);
                                     }
                                     ImageUpload = 1;
                                 }
@@ -362,15 +362,15 @@ namespace ZalvaBex
 
                             if (ImageUpload == 0)
                             {
-                                if (nd.SRNoImg != null && nd.SRNoImg.Length > 0 && nd.WarrantyImg != null && nd.WarrantyImg.Length > 0)
+                                if (complaint.SRNoImg != null && complaint.SRNoImg.Length > 0 && complaint.WarrantyImg != null && complaint.WarrantyImg.Length > 0)
                                 {
-                                    if (Convert.ToInt32(FolderYear) == 0)
+                                    if (Convert.ToInt32(ImageRowCount) == 0)
                                     {
-                                        PELROTRA.UploadTwoImages("INSERT INTO PELROTRA_PRODUCTIMAGES(COMPLAINTID,SERIALNOIMAGE,WARRANTYIMAGE) VALUES (:ComplaintID,:SRNOImage,:BillCopyImage)", CompID, nd.SRNoImg, nd.WarrantyImg);
+                                        PELROTRA.UploadTwoImages("INSERT INTO PELROTRA_PRODUCTIMAGES(COMPLAINTID,SERIALNOIMAGE,WARRANTYIMAGE) VALUES (:ComplaintID,:SRNOImage,:BillCopyImage)", CompID, complaint.SRNoImg, complaint.WarrantyImg);
                                     }
                                     else
                                     {
-                                        PELROTRA.UploadTwoImages("UPDATE PELROTRA_PRODUCTIMAGES SET SERIALNOIMAGE=:SRNOImage, WARRANTYIMAGE=:BillCopyImage WHERE COMPLAINTID = :ComplaintID", CompID, nd.SRNoImg, nd.WarrantyImg);
+                                        PELROTRA.UploadTwoImages("UPDATE PELROTRA_PRODUCTIMAGES SET SERIALNOIMAGE=:SRNOImage, WARRANTYIMAGE=:BillCopyImage WHERE COMPLAINTID = :ComplaintID", CompID, complaint.SRNoImg, complaint.WarrantyImg);
                                     }
                                     ImageUpload = 1;
                                 }
@@ -378,15 +378,15 @@ namespace ZalvaBex
 
                             if (ImageUpload == 0)
                             {
-                                if (nd.WarrantyImg != null && nd.WarrantyImg.Length > 0 && nd.BillImg != null && nd.BillImg.Length > 0)
+                                if (complaint.WarrantyImg != null && complaint.WarrantyImg.Length > 0 && complaint.BillImg != null && complaint.BillImg.Length > 0)
                                 {
-                                    if (Convert.ToInt32(FolderYear) == 0)
+                                    if (Convert.ToInt32(ImageRowCount) == 0)
                                     {
-                                        PELROTRA.UploadTwoImages("INSERT INTO PELROTRA_PRODUCTIMAGES(COMPLAINTID,BILLCOPYIMAGE,WARRANTYIMAGE) VALUES (:ComplaintID,:SRNOImage,:BillCopyImage)", CompID, nd.BillImg, nd.WarrantyImg);
+                                        PELROTRA.UploadTwoImages("INSERT INTO PELROTRA_PRODUCTIMAGES(COMPLAINTID,BILLCOPYIMAGE,WARRANTYIMAGE) VALUES (:ComplaintID,:SRNOImage,:BillCopyImage)", CompID, complaint.BillImg, complaint.WarrantyImg);
                                     }
                                     else
                                     {
-                                        PELROTRA.UploadTwoImages("UPDATE PELROTRA_PRODUCTIMAGES SET BILLCOPYIMAGE=:SRNOImage,  WARRANTYIMAGE=:BillCopyImage WHERE COMPLAINTID = :ComplaintID", CompID, nd.BillImg, nd.WarrantyImg);
+                                        PELROTRA.UploadTwoImages("UPDATE PELROTRA_PRODUCTIMAGES SET BILLCOPYIMAGE=:SRNOImage,  WARRANTYIMAGE=:BillCopyImage WHERE COMPLAINTID = :ComplaintID", CompID, complaint.BillImg, complaint.WarrantyImg);
                                     }
                                     ImageUpload = 1;
                                 }
@@ -394,15 +394,15 @@ namespace ZalvaBex
 
                             if (ImageUpload == 0)
                             {
-                                if (nd.BillImg != null && nd.BillImg.Length > 0)
+                                if (complaint.BillImg != null && complaint.BillImg.Length > 0)
                                 {
-                                    if (Convert.ToInt32(FolderYear) == 0)
+                                    if (Convert.ToInt32(ImageRowCount) == 0)
                                     {
-                                        PELROTRA.UploadSingleImage("INSERT INTO PELROTRA_PRODUCTIMAGES(COMPLAINTID,BILLCOPYIMAGE) VALUES (:ComplaintID,:SRNOImage)", CompID, nd.BillImg);
+                                        PELROTRA.UploadSingleImage("INSERT INTO PELROTRA_PRODUCTIMAGES(COMPLAINTID,BILLCOPYIMAGE) VALUES (:ComplaintID,:SRNOImage)", CompID, complaint.BillImg);
                                     }
                                     else
                                     {
-                                        PELROTRA.UploadSingleImage("UPDATE PELROTRA_PRODUCTIMAGES SET BILLCOPYIMAGE=:SRNOImage WHERE COMPLAINTID = :ComplaintID", CompID, nd.BillImg);
+                                        PELROTRA.UploadSingleImage("UPDATE PELROTRA_PRODUCTIMAGES SET BILLCOPYIMAGE=:SRNOImage WHERE COMPLAINTID = :ComplaintID", CompID, complaint.BillImg);
                                     }
                                     ImageUpload = 1;
                                 }
@@ -410,15 +410,15 @@ namespace ZalvaBex
 
                             if (ImageUpload == 0)
                             {
-                                if (nd.SRNoImg != null && nd.SRNoImg.Length > 0)
+                                if (complaint.SRNoImg != null && complaint.SRNoImg.Length > 0)
                                 {
-                                    if (Convert.ToInt32(FolderYear) == 0)
+                                    if (Convert.ToInt32(ImageRowCount) == 0)
                                     {
-                                        PELROTRA.UploadSingleImage("INSERT INTO PELROTRA_PRODUCTIMAGES(COMPLAINTID,SERIALNOIMAGE) VALUES (:ComplaintID,:SRNOImage)", CompID, nd.SRNoImg);
+                                        PELROTRA.UploadSingleImage("INSERT INTO PELROTRA_PRODUCTIMAGES(COMPLAINTID,SERIALNOIMAGE) VALUES (:ComplaintID,:SRNOImage)", CompID, complaint.SRNoImg);
                                     }
                                     else
                                     {
-                                        PELROTRA.UploadSingleImage("UPDATE PELROTRA_PRODUCTIMAGES SET SERIALNOIMAGE=:SRNOImage WHERE COMPLAINTID = :ComplaintID", CompID, nd.SRNoImg);
+                                        PELROTRA.UploadSingleImage("UPDATE PELROTRA_PRODUCTIMAGES SET SERIALNOIMAGE=:SRNOImage WHERE COMPLAINTID = :ComplaintID", CompID, complaint.SRNoImg);
                                     }
                                     ImageUpload = 1;
                                 }
@@ -451,12 +451,12 @@ namespace ZalvaBex
                             if (strresult == "7" || strresult == "0" || strresult == "8")
                             {
                                 string del_complaint = "DELETE from clsOfflineComplaintList WHERE COMPLAINTCODE = ?";
-                                var arr = new string[1] { nd.COMPLAINTCODE };
+                                var arr = new string[1] { complaint.COMPLAINTCODE };
                                 var cmdcompldel = db.CreateCommand(del_complaint, arr);
                                 cmdcompldel.ExecuteNonQuery();
 
                                 string del_techcompl = "DELETE from clsTechDetails WHERE COMPLAINTCODE = ?";
-                                var arr_inv = new string[1] { nd.COMPLAINTCODE };
+                                var arr_inv = new string[1] { complaint.COMPLAINTCODE };
                                 var cmdinvdel = db.CreateCommand(del_techcompl, arr_inv);
                                 cmdinvdel.ExecuteNonQuery();
                             }
